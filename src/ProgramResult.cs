@@ -26,30 +26,36 @@ namespace PricingCompare
             settings.IgnoreWhitespace = true;
             // Ignoring whitespace keeps Name and ReadString stepping over element nodes only.
             XmlReader reader = XmlReader.Create(filePath, settings);
-            while (reader.Name != "result")
+            try
             {
-                reader.Read();
-            }
-            while (reader.Read() && reader.Name != "contractresult")
-            {
-                results.Add(reader.Name, reader.ReadString());
-            }
-            while (reader.Name == "contractresult" && reader.NodeType != XmlNodeType.EndElement)
-            {
-                ContractResult cr = new ContractResult(reader);
-                if (cr.ContainsResult("contract_id"))
+                while (reader.Name != "result")
                 {
-                    // Two contracts with the same key throw; one with neither contract_id nor id
-                    // gives a null key, which also throws.
-                    contractList.Add(cr.GetResult("contract_id"), cr);
+                    reader.Read();
                 }
-                else
+                while (reader.Read() && reader.Name != "contractresult")
                 {
-                    contractList.Add(cr.GetResult("id"), cr);
+                    results.Add(reader.Name, reader.ReadString());
                 }
-                reader.Read();
+                while (reader.Name == "contractresult" && reader.NodeType != XmlNodeType.EndElement)
+                {
+                    ContractResult cr = new ContractResult(reader);
+                    if (cr.ContainsResult("contract_id"))
+                    {
+                        // Two contracts with the same key throw; one with neither contract_id nor id
+                        // gives a null key, which also throws.
+                        contractList.Add(cr.GetResult("contract_id"), cr);
+                    }
+                    else
+                    {
+                        contractList.Add(cr.GetResult("id"), cr);
+                    }
+                    reader.Read();
+                }
             }
-            reader.Close();
+            finally
+            {
+                reader.Close();
+            }
         }
 
         /// <summary>

@@ -50,6 +50,7 @@ namespace PricingCompare
                 {
                     result.AddResult(pair.Key, pair.Value + "/");
                     fieldDiff[pair.Key]++;
+                    diffRiskGroups.Add(GetResult("riskgroup"));
                     anyFieldDiffs = true;
                 }
                 else
@@ -58,15 +59,16 @@ namespace PricingCompare
 
                     try
                     {
-                        // Equal when the text matches, the relative gap is at most 0.01%, the
-                        // right value is under 0.1 in size, two integers over 100 differ by 1, or
+                        // Equal when the text matches, the relative gap is at most 0.01%, both
+                        // values are under 0.1 in size, two integers over 100 differ by 1, or
                         // two values with two decimal places differ by 0.01. For "1000.05" and
                         // "1000.06" the relative gap is about 0.00001, so they match. A
-                        // non-numeric or zero value throws and falls to the catch below.
+                        // non-numeric value, or a decimal that reaches the integer rule, throws and
+                        // falls to the catch below.
                         if (
                             pair.Value == right
                             || Math.Abs((Convert.ToDouble(pair.Value) - Convert.ToDouble(right)) / Convert.ToDouble(right)) <= .0001
-                            || Math.Abs((Convert.ToDouble(right))) < 0.1
+                            || Math.Abs(Convert.ToDouble(pair.Value)) < 0.1 && Math.Abs(Convert.ToDouble(right)) < 0.1
                             || (Convert.ToInt32(pair.Value) > 100 && Convert.ToInt32(right) > 100 && Math.Abs(Convert.ToInt32(pair.Value) - Convert.ToInt32(right)) == 1)
                             || ( ((BitConverter.GetBytes(decimal.GetBits(Convert.ToDecimal(pair.Value))[3]))[2] == 2) && ((BitConverter.GetBytes(decimal.GetBits(Convert.ToDecimal(right))[3]))[2] == 2) && Math.Abs(Convert.ToDecimal(pair.Value) - Convert.ToDecimal(right)) == new Decimal(1, 0, 0, false, 2))
                             )
@@ -86,9 +88,8 @@ namespace PricingCompare
                         {
                             result.AddResult(pair.Key, pair.Value + "/" + right);
                             fieldDiff[pair.Key]++;
-                            // Needs a riskgroup field on this side; without one the indexer throws
-                            // and the next catch counts the field again.
-                            diffRiskGroups.Add(results["riskgroup"]);
+                            // Without a riskgroup field on this side the risk group added is null.
+                            diffRiskGroups.Add(GetResult("riskgroup"));
                             anyFieldDiffs = true;
                         }
                     }
@@ -96,11 +97,10 @@ namespace PricingCompare
                     {
                         try
                         {
-                            // An empty value against a zero counts as equal only if the conversion
-                            // of the empty text does not throw; otherwise the inner catch records
-                            // a difference.
+                            // An empty value against a zero counts as equal on either side; any other
+                            // value that does not convert ends in the inner catch as a difference.
                             if(
-                                (pair.Value == "" || right == "") && (Convert.ToDouble(pair.Value) == 0 || Convert.ToDouble(right) == 0)
+                                pair.Value == "" && Convert.ToDouble(right) == 0 || right == "" && Convert.ToDouble(pair.Value) == 0
                                 || ( ((BitConverter.GetBytes(decimal.GetBits(Convert.ToDecimal(pair.Value))[3]))[2] == 2) && ((BitConverter.GetBytes(decimal.GetBits(Convert.ToDecimal(right))[3]))[2] == 2) && Math.Abs(Convert.ToDecimal(pair.Value) - Convert.ToDecimal(right)) == new Decimal(1, 0, 0, false, 2))
                                 ){
                                 result.AddResult(pair.Key, "");
@@ -109,7 +109,7 @@ namespace PricingCompare
                             {
                                 result.AddResult(pair.Key, pair.Value + "/" + right);
                                 fieldDiff[pair.Key]++;
-                                diffRiskGroups.Add(results["riskgroup"]);
+                                diffRiskGroups.Add(GetResult("riskgroup"));
                                 anyFieldDiffs = true;
                             }
                         }
@@ -117,7 +117,7 @@ namespace PricingCompare
                         {
                             result.AddResult(pair.Key, pair.Value + "/" + right);
                             fieldDiff[pair.Key]++;
-                            diffRiskGroups.Add(results["riskgroup"]);
+                            diffRiskGroups.Add(GetResult("riskgroup"));
                             anyFieldDiffs = true;
                         }
                     }

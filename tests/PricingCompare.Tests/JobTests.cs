@@ -111,7 +111,7 @@ namespace PricingCompare.Tests
             Assert.Equal(0, Run(out string output, ModelArg));
 
             Assert.Equal("7 difference(s) found for Program 7 Model M1\n", output);
-            Assert.Equal("programId\t7\nmodel\tM1\nDifferent?\tYes\nriskgroup\tRG1,RG4\t2\nmodelFileId\t2\npremium\t3\n",
+            Assert.Equal("programId\t7\nmodel\tM1\nDifferent?\tYes\nriskgroup\tRG1,RG3,RG4\t2\nmodelFileId\t2\npremium\t3\n",
                 Results("summary_prog7_M1.txt"));
         }
 
@@ -183,13 +183,13 @@ namespace PricingCompare.Tests
         public void ZoneFieldsFollowTheToleranceRules()
         {
             Write("A", "pricing", Contract("contract_id", "C1", Zone("zonepricingresult", "RG1",
-                "relative=1000.05", "small=7", "integer=101", "cents=5.25", "number=1.5", "text=abc", "empty=")));
+                "relative=1000.05", "small=0.07", "zero=5000", "integer=101", "cents=5.25", "number=1.5", "text=abc", "empty=")));
             Write("B", "pricing", Contract("contract_id", "C1", Zone("zonepricingresult", "RG1",
-                "relative=1000.12", "small=0.05", "integer=102", "cents=5.26", "number=1.7", "text=xyz", "empty=0")));
+                "relative=1000.12", "small=0.05", "zero=0", "integer=102", "cents=5.26", "number=1.7", "text=xyz", "empty=0")));
             Assert.Equal(0, Run(out _, ModelArg));
 
             // Fields that match under a rule leave only empty cells, so their rows are dropped.
-            Assert.Equal("contract_id\triskgroup\tnumber\ttext\tempty\nC1\tRG1\t1.5/1.7\tabc/xyz\t/0\n",
+            Assert.Equal("contract_id\triskgroup\tzero\tnumber\ttext\nC1\tRG1\t5000/0\t1.5/1.7\tabc/xyz\n",
                 Results("pricing_result_M1_Diff.txt"));
         }
     }
