@@ -150,10 +150,7 @@ namespace PricingCompare
             return result;
         }
 
-        /// <summary>
-        /// Returns the contracts, not zones.
-        /// </summary>
-        public Dictionary<string, ContractResult> GetZones()
+        public Dictionary<string, ContractResult> GetContracts()
         {
             return contractList;
         }
