@@ -64,16 +64,16 @@ namespace PricingCompare
         /// </summary>
         public ContractResult Compare(ContractResult cr2)
         {
-            ContractResult results = new ContractResult();
+            ContractResult result = new ContractResult();
             foreach (KeyValuePair<string, ZoneResult> pair in zoneList)
             {
                 if (cr2.ContainsZoneResult(pair.Key))
                 {
-                    results.AddZoneResult(pair.Key, pair.Value.Compare(cr2.GetZoneResult(pair.Key)));
+                    result.AddZoneResult(pair.Key, pair.Value.Compare(cr2.GetZoneResult(pair.Key)));
                 }
                 else
                 {
-                    results.AddZoneResult(pair.Key, pair.Value.Compare(new ZoneResult()));
+                    result.AddZoneResult(pair.Key, pair.Value.Compare(new ZoneResult()));
                 }
             }
 
@@ -82,7 +82,7 @@ namespace PricingCompare
                 if (!ContainsZoneResult(pair.Key))
                 {
                     ZoneResult nullSide = new ZoneResult();
-                    results.AddZoneResult(pair.Key, nullSide.Compare(pair.Value));
+                    result.AddZoneResult(pair.Key, nullSide.Compare(pair.Value));
                 }
             }
 
@@ -94,20 +94,20 @@ namespace PricingCompare
             {
                 if (left == right)
                 {
-                    results.AddResult("contract_id", left);
+                    result.AddResult("contract_id", left);
                 }
                 else
                 {
-                    results.AddResult("contract_id", left + '/' + right);
+                    result.AddResult("contract_id", left + '/' + right);
                 }
             }
             else if (left != null)
             {
-                results.AddResult("contract_id", GetResult("contract_id") + "/");
+                result.AddResult("contract_id", GetResult("contract_id") + "/");
             }
             else if (right != null)
             {
-                results.AddResult("contract_id", "/" + cr2.GetResult("contract_id"));
+                result.AddResult("contract_id", "/" + cr2.GetResult("contract_id"));
             }
             else
             {
@@ -117,23 +117,23 @@ namespace PricingCompare
                 {
                     if (left == right)
                     {
-                        results.AddResult("contract_id", left);
+                        result.AddResult("contract_id", left);
                     }
                     else
                     {
-                        results.AddResult("contract_id", left + "/" + right);
+                        result.AddResult("contract_id", left + "/" + right);
                     }
                 }
                 else if (left != null)
                 {
-                    results.AddResult("contract_id", left + "/");
+                    result.AddResult("contract_id", left + "/");
                 }
                 else if (right != null)
                 {
-                    results.AddResult("contract_id", "/" + right);
+                    result.AddResult("contract_id", "/" + right);
                 }
             }
-            return results;
+            return result;
         }
 
         public Dictionary<string, ZoneResult> GetZones()
