@@ -70,7 +70,7 @@ namespace PricingCompare
                             || Math.Abs((Convert.ToDouble(pair.Value) - Convert.ToDouble(right)) / Convert.ToDouble(right)) <= .0001
                             || Math.Abs(Convert.ToDouble(pair.Value)) < 0.1 && Math.Abs(Convert.ToDouble(right)) < 0.1
                             || (Convert.ToInt32(pair.Value) > 100 && Convert.ToInt32(right) > 100 && Math.Abs(Convert.ToInt32(pair.Value) - Convert.ToInt32(right)) == 1)
-                            || ( ((BitConverter.GetBytes(decimal.GetBits(Convert.ToDecimal(pair.Value))[3]))[2] == 2) && ((BitConverter.GetBytes(decimal.GetBits(Convert.ToDecimal(right))[3]))[2] == 2) && Math.Abs(Convert.ToDecimal(pair.Value) - Convert.ToDecimal(right)) == new Decimal(1, 0, 0, false, 2))
+                            || ( ((BitConverter.GetBytes(decimal.GetBits(Convert.ToDecimal(pair.Value))[3]))[2] == 2) && ((BitConverter.GetBytes(decimal.GetBits(Convert.ToDecimal(right))[3]))[2] == 2) && Math.Abs(Convert.ToDecimal(pair.Value) - Convert.ToDecimal(right)) == 0.01m)
                             )
                         {
                             // The risk group is kept in matching rows so the diff still shows
@@ -101,7 +101,7 @@ namespace PricingCompare
                             // value that does not convert ends in the inner catch as a difference.
                             if(
                                 pair.Value == "" && Convert.ToDouble(right) == 0 || right == "" && Convert.ToDouble(pair.Value) == 0
-                                || ( ((BitConverter.GetBytes(decimal.GetBits(Convert.ToDecimal(pair.Value))[3]))[2] == 2) && ((BitConverter.GetBytes(decimal.GetBits(Convert.ToDecimal(right))[3]))[2] == 2) && Math.Abs(Convert.ToDecimal(pair.Value) - Convert.ToDecimal(right)) == new Decimal(1, 0, 0, false, 2))
+                                || ( ((BitConverter.GetBytes(decimal.GetBits(Convert.ToDecimal(pair.Value))[3]))[2] == 2) && ((BitConverter.GetBytes(decimal.GetBits(Convert.ToDecimal(right))[3]))[2] == 2) && Math.Abs(Convert.ToDecimal(pair.Value) - Convert.ToDecimal(right)) == 0.01m)
                                 ){
                                 result.AddResult(pair.Key, "");
                             }
